@@ -219,9 +219,9 @@ namespace CDBurnerXP.CommandLine
                         {
                             throw new ArgumentException(ex.Message, "device");
                         }
-                        catch (FormatException)
+                        catch (FormatException ex)
                         {
-                            throw new ArgumentNullException("device");
+                            throw new ArgumentException(ex.Message, "device");
                         }
                         continue;
                     case "-file":

@@ -65,6 +65,116 @@ namespace CDBurnerXP.CommandLine
         }
 
         /// <summary>
+        /// Erases the disc in the specified burner.
+        /// </summary>
+        /// <param name="deviceIndex">The device's index.</param>
+        public static void Erase(short deviceIndex)
+        {
+            if (!CheckDeviceValid(deviceIndex)) return;
+            DiscEraser eraser = new DiscEraser();
+            eraser.Drive = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            eraser.OnProgress += m_EraserProgress;
+            Console.WriteLine("Erasing disc...");
+            eraser.Erase();
+        }
+        /// <summary>
+        /// Burns the given files and folders as a data disc.
+        /// </summary>
+        /// <param name="deviceIndex">The device's index.</param>
+        /// <param name="options">The files, folders, speed and -verify flag.</param>
+        public static void BurnData(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex)) return;
+            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            var dataBurner = new CDBurnerXP.Burning.GenericDataBurner(d);
+            foreach (FileFolderArgument arg in options.FilesAndFolders)
+            {
+                if (arg.IsFile)
+                {
+                    dataBurner.AddFileToFolder(dataBurner.NewFolder(arg.TargetPath), arg.SourcePath, System.IO.Path.GetFileName(arg.SourcePath));
+                }
+                else if (arg.IsDir)
+                {
+                    // without a target, the folder itself goes onto the root
+                    string folderOnDisc = arg.TargetPath == "" ? "\\" + System.IO.Path.GetFileName(System.IO.Path.TrimEndingDirectorySeparator(arg.SourcePath)) : arg.TargetPath;
+                    AddFolderToFolder(dataBurner, folderOnDisc, arg.SourcePath);
+                }
+            }
+            dataBurner.Speed = GetSpeed(d, options);
+            dataBurner.Verify = options.Flags.Contains("-verify");
+            dataBurner.OnProgress += m_DataProgress;
+            dataBurner.OnVerify += m_DataVerify;
+            dataBurner.Burn();
+        }
+        /// <summary>
+        /// Burns the given audio files, and the audio files in the given folders, as an audio CD.
+        /// </summary>
+        /// <param name="deviceIndex">The device's index.</param>
+        /// <param name="options">The files, folders and speed.</param>
+        public static void BurnAudio(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex)) return;
+            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            var audioBurner = new CDBurnerXP.Burning.AudioBurner(d);
+            foreach (FileFolderArgument arg in options.FilesAndFolders)
+            {
+                if (arg.IsDir)
+                {
+                    string[] files = System.IO.Directory.GetFiles(arg.SourcePath);
+                    Array.Sort(files, StringComparer.OrdinalIgnoreCase);
+                    foreach (string file in files)
+                    {
+                        AddAudioFile(audioBurner, file);
+                    }
+                }
+                else
+                {
+                    AddAudioFile(audioBurner, arg.SourcePath);
+                }
+            }
+            audioBurner.Burner.Speed = GetSpeed(d, options);
+            audioBurner.Burner.OnProgress += m_AudioProgress;
+            audioBurner.Burner.Burn();
+        }
+        /// <summary>
+        /// Burns a DVD-Video folder (VIDEO_TS).
+        /// </summary>
+        /// <param name="deviceIndex">The device's index.</param>
+        /// <param name="options">The folder and speed.</param>
+        public static void BurnVideo(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex)) return;
+            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            DvdVideoBurner videoBurner = new DvdVideoBurner();
+            videoBurner.Drive = d;
+            videoBurner.Folder = options.FilesAndFolders.Find(arg => arg.IsDir).SourcePath;
+            videoBurner.Speed = GetSpeed(d, options);
+            videoBurner.OnProgress += m_VideoProgress;
+            videoBurner.Burn();
+        }
+        /// <summary>
+        /// Burns an ISO image file.
+        /// </summary>
+        /// <param name="deviceIndex">The device's index.</param>
+        /// <param name="options">The image file and speed.</param>
+        public static void BurnIso(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex)) return;
+            if (!options.FilesAndFolders.HasAtLeastOneFile())
+            {
+                Console.WriteLine("No image file given.");
+                return;
+            }
+            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            ImageBurner imageBurner = new ImageBurner();
+            imageBurner.Drive = d;
+            imageBurner.Image = options.FilesAndFolders.GetFirstFile().SourcePath;
+            imageBurner.Speed = GetSpeed(d, options);
+            imageBurner.OnProgress += m_ImageProgress;
+            imageBurner.Burn();
+        }
+
+        /// <summary>
         /// Adds an audio file to an audio burner
         /// </summary>
         /// <param name="audioBurner">The audio burner</param>
@@ -103,7 +213,7 @@ namespace CDBurnerXP.CommandLine
             {
                 foreach (DriveSpeed speed in device.DriveInfo.SupportedWriteSpeeds)
                 {
-                    if (options.Arguments["-speed"] == speed.SpeedRatio.ToString().TrimEnd('0'))
+                    if (options.Arguments["-speed"] == speed.SpeedRatio.ToString())
                     {
                         return speed.Speed;
                     }
