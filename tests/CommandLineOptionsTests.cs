@@ -14,13 +14,13 @@ namespace CDBurnerXP.Tests
         [Fact]
         public void ParsesCommandDeviceFilesArgumentsAndFlags()
         {
-            var options = new CommandLineOptions(new[] { "--burn-data", "-device:f", "-file:a.txt", "-folder[\\docs\\old]:dir", "-speed:8", "-verify" });
+            var options = new CommandLineOptions(new[] { "--burn-data", "-device:f", "-file:a.txt", "-folder[x:\\docs\\old]:dir", "-speed:8", "-verify" });
             Assert.Equal(Command.BurnData, options.Command);
             Assert.Equal(1, options.DeviceIndex);
             Assert.Equal("a.txt", options.FilesAndFolders[0].SourcePath);
             Assert.Equal("", options.FilesAndFolders[0].TargetPath);
             Assert.Equal("dir", options.FilesAndFolders[1].SourcePath);
-            Assert.Equal("\\docs\\old", options.FilesAndFolders[1].TargetPath);
+            Assert.Equal("x:\\docs\\old", options.FilesAndFolders[1].TargetPath);
             Assert.Equal("8", options.Arguments["-speed"]);
             Assert.Equal(new[] { "-verify" }, options.Flags);
             Assert.Equal(Command.WaitForDisc, new CommandLineOptions(new[] { "--wait-for-disc", "-device:0" }).Command);

@@ -185,8 +185,9 @@ namespace CDBurnerXP.CommandLine
                     continue;
                 }
 
-                // arg name
-                string argname = args[i].Substring(0, args[i].IndexOf(':'));
+                // arg name, which ends after a bracketed target such as [x:\targetfolder]
+                int open = args[i].IndexOf('[');
+                string argname = args[i].Substring(0, open >= 0 && open < args[i].IndexOf(':') && args[i].Contains("]:") ? args[i].IndexOf("]:") + 1 : args[i].IndexOf(':'));
                 string argnameToCompare = argname;
 
                 if (argnameToCompare.Contains("[")) argnameToCompare = argname.Substring(0, argname.IndexOf('['));
