@@ -34,7 +34,7 @@ namespace CDBurnerXP.Burning
         /// <param name="name">The file's name on the disc.</param>
         public void AddFileToFolder(string folder, string file, string name)
         {
-            AddFile(file, folder + "\\" + name);
+            AddFile(file, folder.TrimEnd('\\') + "\\" + name);
         }
     }
 }
