@@ -56,18 +56,18 @@ namespace CDBurnerXP.Tests
         }
 
         [Theory]
-        [InlineData("--list-drives", "0: HL-DT-ST DVDRAM GH24NSD1 (E:\\)\n1: TSSTcorp CDDVDW SH-224DB (F:\\)\n")]
-        [InlineData("--list-drives -writeonly", "0: HL-DT-ST DVDRAM GH24NSD1 (E:\\)\n")]
-        [InlineData("--eject -device:E", "Ejecting disc...\n")]
-        [InlineData("--load -device:1", "Closing tray...\n")]
-        [InlineData("--eject -device:7", "Drive index '7' is invalid.\n")]
-        [InlineData("--eject -device:Z", "The following command line argument is invalid: device\n")]
-        [InlineData("", "No command line arguments given.\n")]
-        public void DriveCommandsPrintWhatTheyDo(string args, string expected)
+        [InlineData("--list-drives", "0: HL-DT-ST DVDRAM GH24NSD1 (E:\\)\n1: TSSTcorp CDDVDW SH-224DB (F:\\)\n", 0)]
+        [InlineData("--list-drives -writeonly", "0: HL-DT-ST DVDRAM GH24NSD1 (E:\\)\n", 0)]
+        [InlineData("--eject -device:E", "Ejecting disc...\n", 0)]
+        [InlineData("--load -device:1", "Closing tray...\n", 0)]
+        [InlineData("--eject -device:7", "Drive index '7' is invalid.\n", 255)]
+        [InlineData("--eject -device:Z", "The following command line argument is invalid: device\n", 255)]
+        [InlineData("", "No command line arguments given.\n", 0)]
+        public void DriveCommandsPrintWhatTheyDo(string args, string expected, int exitCode)
         {
             var result = Run(args.Split(' ', StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal(expected, result.Output);
-            Assert.Equal(0, result.ExitCode);
+            Assert.Equal(exitCode, result.ExitCode);
         }
 
         [Fact]
@@ -112,7 +112,7 @@ namespace CDBurnerXP.Tests
         {
             Directory.CreateDirectory(Disc);
             Source("disc.iso", new byte[4096]);
-            Assert.Equal("No image file given.\n", Run("--burn-iso", "-device:E").Output);
+            Assert.Equal((255, "No image file given.\n"), Run("--burn-iso", "-device:E"));
             Assert.Empty(Directory.GetFiles(Disc));
             Run("--burn-iso", "-device:E", "-file:disc.iso");
             AssertSameFile("disc.iso", "disc.iso");

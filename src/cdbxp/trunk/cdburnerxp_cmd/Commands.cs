@@ -36,6 +36,7 @@ namespace CDBurnerXP.CommandLine
             if (deviceIndex < 0 || deviceIndex >= StarBurnEngine.StarBurnEngine.Drives.Count)
             {
                 Console.WriteLine("Drive index '{0}' is invalid.", deviceIndex);
+                Environment.ExitCode = -1;
                 return false;
             }
             m_Device = deviceIndex;
@@ -144,6 +145,12 @@ namespace CDBurnerXP.CommandLine
         public static void BurnVideo(short deviceIndex, CommandLineOptions options)
         {
             if (!CheckDeviceValid(deviceIndex)) return;
+            if (!options.FilesAndFolders.Exists(arg => arg.IsDir))
+            {
+                Console.WriteLine("No video folder given.");
+                Environment.ExitCode = -1;
+                return;
+            }
             Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
             DvdVideoBurner videoBurner = new DvdVideoBurner();
             videoBurner.Drive = d;
@@ -163,6 +170,7 @@ namespace CDBurnerXP.CommandLine
             if (!options.FilesAndFolders.HasAtLeastOneFile())
             {
                 Console.WriteLine("No image file given.");
+                Environment.ExitCode = -1;
                 return;
             }
             Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];

@@ -44,7 +44,7 @@ namespace CDBurnerXP.CommandLine
             catch (ArgumentException ex)
             {
                 Console.WriteLine("The following command line argument is invalid: " + ex.ParamName);
-                return 0;
+                return -1;
             }
 
             // Enable SPTD driver
@@ -103,7 +103,7 @@ namespace CDBurnerXP.CommandLine
                 Console.WriteLine("An error (" + ex.ErrorCode.ToString("X") + ") occured while executing the command: " + ex.Message);
                 return ex.ErrorCode;
             }
-            return 0;
+            return Environment.ExitCode;
         }
     }
 }
