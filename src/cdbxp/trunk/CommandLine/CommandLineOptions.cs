@@ -187,7 +187,8 @@ namespace CDBurnerXP.CommandLine
 
                 // arg name, which ends after a bracketed target such as [x:\targetfolder]
                 int open = args[i].IndexOf('[');
-                string argname = args[i].Substring(0, open >= 0 && open < args[i].IndexOf(':') && args[i].Contains("]:") ? args[i].IndexOf("]:") + 1 : args[i].IndexOf(':'));
+                int close = args[i].IndexOf("]:");
+                string argname = args[i].Substring(0, open >= 0 && open < args[i].IndexOf(':') && close > open ? close + 1 : args[i].IndexOf(':'));
                 string argnameToCompare = argname;
 
                 if (argnameToCompare.Contains("[")) argnameToCompare = argname.Substring(0, argname.IndexOf('['));
