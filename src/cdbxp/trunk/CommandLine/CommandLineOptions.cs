@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using StarBurnEngine = CDBurnerXP.Burning.BurningEngine;
+using CDBurnerXP.Burning;
 
 namespace CDBurnerXP.CommandLine
 {
@@ -201,9 +201,9 @@ namespace CDBurnerXP.CommandLine
                         bool found = false;
                         string devname = argval.ToUpper();
 
-                        for (short j = 0; j < StarBurnEngine.StarBurnEngine.Drives.Count; j++)
+                        for (short j = 0; j < BurningEngine.StarBurnEngine.Drives.Count; j++)
                         {
-                            if (StarBurnEngine.StarBurnEngine.Drives[j].DriveInfo.Letter == devname)
+                            if (BurningEngine.StarBurnEngine.Drives[j].DriveInfo.Letter == devname)
                             {
                                 this.m_DeviceIndex = j;
                                 found = true;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using StarBurnEngine = CDBurnerXP.Burning.BurningEngine;
+using CDBurnerXP.Burning;
 using CDBurnerXP.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -24,16 +24,16 @@ namespace CDBurnerXP.CommandLine
         /// </summary>
         public static void ListDrives(List<string> optionsFlags)
         {
-            for (short i = 0; i < StarBurnEngine.StarBurnEngine.Drives.Count; i++)
+            for (short i = 0; i < BurningEngine.StarBurnEngine.Drives.Count; i++)
             {
-                Drive d = StarBurnEngine.StarBurnEngine.Drives[i];
+                Drive d = BurningEngine.StarBurnEngine.Drives[i];
                 if (optionsFlags.Contains("-writeonly") && d.DriveInfo.SupportedMediaWrite == 0) continue;
                 Console.WriteLine("{0:0}: {1} {2} ({3}:\\)", i, d.DriveInfo.Vendor, d.DriveInfo.Product, d.DriveInfo.Letter);
             }
         }
         private static bool CheckDeviceValid(short deviceIndex)
         {
-            if (deviceIndex < 0 || deviceIndex >= StarBurnEngine.StarBurnEngine.Drives.Count)
+            if (deviceIndex < 0 || deviceIndex >= BurningEngine.StarBurnEngine.Drives.Count)
             {
                 Console.WriteLine("Drive index '{0}' is invalid.", deviceIndex);
                 Environment.ExitCode = -1;
@@ -49,7 +49,7 @@ namespace CDBurnerXP.CommandLine
         public static void Eject(short deviceIndex)
         {
             if (!CheckDeviceValid(deviceIndex)) return;
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             Console.WriteLine("Ejecting disc...");
             d.Eject();
         }
@@ -60,7 +60,7 @@ namespace CDBurnerXP.CommandLine
         public static void Load(short deviceIndex)
         {
             if (!CheckDeviceValid(deviceIndex)) return;
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             Console.WriteLine("Closing tray...");
             d.Load();
         }
@@ -73,7 +73,7 @@ namespace CDBurnerXP.CommandLine
         {
             if (!CheckDeviceValid(deviceIndex)) return;
             DiscEraser eraser = new DiscEraser();
-            eraser.Drive = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            eraser.Drive = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             eraser.OnProgress += m_EraserProgress;
             Console.WriteLine("Erasing disc...");
             eraser.Erase();
@@ -86,7 +86,7 @@ namespace CDBurnerXP.CommandLine
         public static void BurnData(short deviceIndex, CommandLineOptions options)
         {
             if (!CheckDeviceValid(deviceIndex)) return;
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             var dataBurner = new CDBurnerXP.Burning.GenericDataBurner(d);
             foreach (FileFolderArgument arg in options.FilesAndFolders)
             {
@@ -115,7 +115,7 @@ namespace CDBurnerXP.CommandLine
         public static void BurnAudio(short deviceIndex, CommandLineOptions options)
         {
             if (!CheckDeviceValid(deviceIndex)) return;
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             var audioBurner = new CDBurnerXP.Burning.AudioBurner(d);
             foreach (FileFolderArgument arg in options.FilesAndFolders)
             {
@@ -151,7 +151,7 @@ namespace CDBurnerXP.CommandLine
                 Environment.ExitCode = -1;
                 return;
             }
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             DvdVideoBurner videoBurner = new DvdVideoBurner();
             videoBurner.Drive = d;
             videoBurner.Folder = options.FilesAndFolders.Find(arg => arg.IsDir).SourcePath;
@@ -173,7 +173,7 @@ namespace CDBurnerXP.CommandLine
                 Environment.ExitCode = -1;
                 return;
             }
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             ImageBurner imageBurner = new ImageBurner();
             imageBurner.Drive = d;
             imageBurner.Image = options.FilesAndFolders.GetFirstFile().SourcePath;
@@ -270,7 +270,7 @@ namespace CDBurnerXP.CommandLine
         public static void WaitForDisc(short deviceIndex)
         {
             if (!CheckDeviceValid(deviceIndex)) return;
-            Drive d = StarBurnEngine.StarBurnEngine.Drives[deviceIndex];
+            Drive d = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             while (d.State != 0)
             {
                 System.Threading.Thread.Sleep(500);

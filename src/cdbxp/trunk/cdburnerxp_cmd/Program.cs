@@ -4,9 +4,7 @@ using System.Runtime.InteropServices;
 using RocketDivision.StarBurnX;
 using CDBurnerXP;
 using CDBurnerXP.CommandLine;
-using StarBurnEngine = CDBurnerXP.Burning.BurningEngine;
 using CDBurnerXP.Burning;
-using BurningEngine = CDBurnerXP.Burning.BurningEngine;
 using CDBurnerXP.IO;
 
 namespace CDBurnerXP.CommandLine
@@ -54,7 +52,7 @@ namespace CDBurnerXP.CommandLine
                 byte major, minor;
                 if (engine.CheckSPTDDriver(out major, out minor))
                 {
-                    StarBurnEngine.DeviceDriver = STARBURN_TRANSPORT.BURN_TRANSPORT_SPTD;
+                    BurningEngine.DeviceDriver = STARBURN_TRANSPORT.BURN_TRANSPORT_SPTD;
                 }
                 else
                 {
