@@ -228,7 +228,6 @@ namespace CDBurnerXP.CommandLine
                         continue;
                     case "-file":
                     case "-folder":
-                        string src = argval;
                         string target = "";
 
                         if (argname.Contains("["))
@@ -238,7 +237,7 @@ namespace CDBurnerXP.CommandLine
                             int pos = argname.IndexOf('[');
                             target = target.Substring(pos + 1, target.Length - pos - 1);
                         }
-                        this.m_FilesAndFolders.Add(new FileFolderArgument(src, target));
+                        this.m_FilesAndFolders.Add(new FileFolderArgument(argval, target));
                         continue;
                     default:
                         this.m_Arguments.Add(argname, argval);
