@@ -188,7 +188,8 @@ namespace CDBurnerXP.CommandLine
                 // arg name, which ends after a bracketed target such as [x:\targetfolder]
                 int open = args[i].IndexOf('[');
                 int close = args[i].IndexOf("]:");
-                string argname = args[i].Substring(0, open >= 0 && open < args[i].IndexOf(':') && close > open ? close + 1 : args[i].IndexOf(':'));
+                int colon = args[i].IndexOf(':');
+                string argname = args[i].Substring(0, open >= 0 && open < colon && close > open ? close + 1 : colon);
                 string argnameToCompare = argname;
 
                 if (argnameToCompare.Contains("[")) argnameToCompare = argname.Substring(0, argname.IndexOf('['));
